@@ -27,6 +27,30 @@ namespace Interop.StatusSvr {
     [MethodImpl(MethodImplOptions.InternalCall)]
     [DispId(4)]
     public virtual extern void SubscribeToLocalQSD();
+    public virtual extern event _IStatusServerEvents_StatusUpdateEventHandler StatusUpdate;
+  }
+  [ComImport]
+  [TypeLibType(TypeLibTypeFlags.FDual | TypeLibTypeFlags.FDispatchable)]
+  [Guid("37CB51DA-8A88-4773-864A-14ADFAB8EBC9")]
+  [InterfaceType(ComInterfaceType.InterfaceIsDual)]
+  public interface IStatusServer2 {
+    [MethodImpl(MethodImplOptions.InternalCall)]
+    [DispId(1)]
+    void OnConnectToQSD([In] int bRemote, [In][MarshalAs(UnmanagedType.IUnknown)] object pUnkISDir, [In][MarshalAs(UnmanagedType.IUnknown)] object pUnkIStat, [In][MarshalAs(UnmanagedType.IUnknown)] object pUnkQsd, [In][MarshalAs(UnmanagedType.BStr)] string sStationName);
+    [MethodImpl(MethodImplOptions.InternalCall)]
+    [DispId(2)]
+    void OnClose();
+    [MethodImpl(MethodImplOptions.InternalCall)]
+    [DispId(3)]
+    void OnDetailStatusRequest(int lDevIcon, int lDevId);
+    [MethodImpl(MethodImplOptions.InternalCall)]
+    [DispId(4)]
+    void SubscribeToLocalQSD();
+  }
+  [ComImport]
+  [Guid("37CB51DA-8A88-4773-864A-14ADFAB8EBC9")]
+  [CoClass(typeof(StatusServerClass))]
+  public interface StatusServer : IStatusServer2, _IStatusServerEvents_Event {
   }
   [ComImport]
   [TypeLibType(TypeLibTypeFlags.FDispatchable)]
@@ -36,6 +60,11 @@ namespace Interop.StatusSvr {
     [MethodImpl(MethodImplOptions.InternalCall)]
     [DispId(1)]
     void StatusUpdate([MarshalAs(UnmanagedType.BStr)] string bstrDeviceDescription, STATUS_DEVICE_TYPES nDeviceType, DEVICE_STATUS nDeviceStatus, DEVICE_METHOD_STATUS nDeviceMethodStatus);
+  }
+  [ComVisible(false)]
+  [TypeLibType(TypeLibTypeFlags.FHidden)]
+  public interface _IStatusServerEvents_Event {
+    event _IStatusServerEvents_StatusUpdateEventHandler StatusUpdate;
   }
   [ComVisible(false)]
   public delegate void _IStatusServerEvents_StatusUpdateEventHandler([MarshalAs(UnmanagedType.BStr)] string bstrDeviceDescription, STATUS_DEVICE_TYPES nDeviceType, DEVICE_STATUS nDeviceStatus, DEVICE_METHOD_STATUS nDeviceMethodStatus);
