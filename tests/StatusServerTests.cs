@@ -14,6 +14,7 @@ public class StatusServerTests {
     server.SubscribeToLocalQSD();
     server.OnDetailStatusRequest(3, 42);
     server.OnClose();
+    Marshal.ReleaseComObject(server);
 
     Assert.Equal(1, standIn.Remote);
     Assert.Equal("Station 7", standIn.StationName);
