@@ -18,5 +18,13 @@ class Program {
       Console.WriteLine("Detail status asked for device icon {0}, device id {1}", request.DevIcon, request.DevId);
     }
     Console.WriteLine("Closed: {0}", standIn.Closed);
+
+    _IStatusServerEvents_StatusUpdateEventHandler handler = (description, deviceType, deviceStatus, methodStatus) =>
+      Console.WriteLine("Status update: {0} ({1}): {2}, method {3}", description, deviceType, deviceStatus, methodStatus);
+    server.StatusUpdate += handler;
+    standIn.ReportStatus("Pump A", STATUS_DEVICE_TYPES.DEV_PUMP, DEVICE_STATUS.DEV_STAT_READY, DEVICE_METHOD_STATUS.METHOD_RUN);
+    standIn.ReportStatus("Column oven", STATUS_DEVICE_TYPES.DEV_COLUMN_OVEN, DEVICE_STATUS.DEV_STAT_EQUILUP, DEVICE_METHOD_STATUS.METHOD_EQUIL);
+    server.StatusUpdate -= handler;
+    standIn.Release();
   }
 }

@@ -61,6 +61,7 @@ namespace Interop.StatusSvr {
     [DispId(1)]
     void StatusUpdate([MarshalAs(UnmanagedType.BStr)] string bstrDeviceDescription, STATUS_DEVICE_TYPES nDeviceType, DEVICE_STATUS nDeviceStatus, DEVICE_METHOD_STATUS nDeviceMethodStatus);
   }
+  [ComEventInterface(typeof(_IStatusServerEvents), typeof(_IStatusServerEvents_EventProvider))]
   [ComVisible(false)]
   [TypeLibType(TypeLibTypeFlags.FHidden)]
   public interface _IStatusServerEvents_Event {
