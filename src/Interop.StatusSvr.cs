@@ -106,10 +106,8 @@ namespace Interop.StatusSvr {
           // Each handler gets its own sink and cookie, so adding the same delegate twice advises
           // twice and needs two removals.
           _IStatusServerEvents_SinkHelper sinkHelper = new _IStatusServerEvents_SinkHelper();
-          int cookie = 0;
           // Advise runs before the sink is recorded; if it throws, the list is left unchanged.
-          m_ConnectionPoint.Advise(sinkHelper, out cookie);
-          sinkHelper.m_dwCookie = cookie;
+          m_ConnectionPoint.Advise(sinkHelper, out sinkHelper.m_dwCookie);
           sinkHelper.m_StatusUpdateDelegate = value;
           m_aEventSinkHelpers.Add(sinkHelper);
         } finally {
@@ -157,7 +155,6 @@ namespace Interop.StatusSvr {
     /// FindConnectionPoint uses the event interface GUID given below as raw bytes.
     /// </summary>
     private void Init() {
-      IConnectionPoint connectionPoint = null;
       Guid guid = new Guid(new byte[] {
         192,
         163,
@@ -176,8 +173,7 @@ namespace Interop.StatusSvr {
         80,
         202
       });
-      m_ConnectionPointContainer.FindConnectionPoint(ref guid, out connectionPoint);
-      m_ConnectionPoint = connectionPoint;
+      m_ConnectionPointContainer.FindConnectionPoint(ref guid, out m_ConnectionPoint);
       // Init gives a fresh, empty list, so a later add never sees sinks from an earlier set of
       // subscriptions.
       m_aEventSinkHelpers = new ArrayList();
